@@ -10,3 +10,17 @@ if ! command -v mono >/dev/null 2>&1; then
     $SUDO apt-get update
     DEBIAN_FRONTEND=noninteractive $SUDO apt-get install -y mono-devel
 fi
+
+# The crypto names of 002 (RSABase and the signature descriptions) go into Mono's machine.config.
+MACHINE_CONFIG=/etc/mono/4.5/machine.config
+if ! grep -q 'name="RSABase"' "$MACHINE_CONFIG"; then
+    $SUDO python3 - "$MACHINE_CONFIG" 002_MicrosoftCryptography/cryptoNameMapping.config <<'PY'
+import re, sys
+target, ours = sys.argv[1], open(sys.argv[2]).read()
+text = open(target).read()
+for tag, end in (("cryptoClass", "</cryptoClasses>"), ("nameEntry", "</cryptoNameMapping>")):
+    entries = "".join("\t\t\t\t" + e + "\n" for e in re.findall("<" + tag + " [^>]*/>", ours))
+    text = re.sub("(?m)^[ \t]*" + end, lambda m: entries + m.group(0), text, count=1)
+open(target, "w").write(text)
+PY
+fi
