@@ -17,7 +17,7 @@ namespace Microsoft.Cryptography.WCF
         /// Lock object for the lazy key creation. Locking on a shared instance such as the empty
         /// string would serialize every token in the process on one monitor.
         /// </summary>
-        private string _syncRoot = String.Empty;
+        private readonly object _syncRoot = new object();
 
         public X509SecurityToken(X509Certificate2 certificate)
             : base(certificate)
