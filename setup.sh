@@ -24,3 +24,15 @@ for tag, end in (("cryptoClass", "</cryptoClasses>"), ("nameEntry", "</cryptoNam
 open(target, "w").write(text)
 PY
 fi
+
+# Certificates in Mono's CurrentUser stores: both with their keys in My, the service certificate in
+# TrustedPeople, and the client certificate in the root store (Trust), as Mono's WCF service checks
+# the client certificate by its chain.
+for name in TestUser01 WcfService01; do
+    certmgr -importKey -c -p PFX_PASSWORD_PLACEHOLDER My certificates/$name.pfx >/dev/null
+    certmgr -add -c My certificates/$name.cer >/dev/null
+done
+certmgr -add -c Trust certificates/TestUser01.cer >/dev/null
+TRUSTED_PEOPLE="${XDG_CONFIG_HOME:-$HOME/.config}/.mono/certs/TrustedPeople"
+mkdir -p "$TRUSTED_PEOPLE"
+cp certificates/WcfService01.cer "$TRUSTED_PEOPLE/"
