@@ -18,9 +18,9 @@ namespace Microsoft.Cryptography.Tests
             return AppDomain.CurrentDomain.BaseDirectory.Replace(tests, Path.Combine(part, "bin"));
         }
 
-        public static Process Start(string part, string exe, string arguments)
+        public static Process Start(string part, string fileName, string arguments)
         {
-            ProcessStartInfo info = new ProcessStartInfo("mono", exe + " " + arguments)
+            ProcessStartInfo info = new ProcessStartInfo(fileName, arguments)
             {
                 WorkingDirectory = OutputFolder(part),
                 UseShellExecute = false,

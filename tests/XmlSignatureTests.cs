@@ -14,7 +14,7 @@ namespace Microsoft.Cryptography.Tests
         [Fact]
         public void SampleSignsAndVerifiesWithAllSignatureMethods()
         {
-            using (var sample = Programs.Start(Sample, "Microsoft.Cryptography.Samples.XmlSignature.exe", ""))
+            using (var sample = Programs.Start(Sample, "mono", "Microsoft.Cryptography.Samples.XmlSignature.exe"))
             {
                 string output = sample.StandardOutput.ReadToEnd();
                 sample.WaitForExit();
