@@ -1,4 +1,3 @@
-using System;
 using System.Numerics;
 
 namespace Microsoft.Cryptography
@@ -18,12 +17,7 @@ namespace Microsoft.Cryptography
         public FlexInt(byte[] bigEndian)
         {
             // BigInteger reads little-endian two's complement: reverse and add a zero sign byte.
-            byte[] littleEndian = new byte[bigEndian.Length + 1];
-            for (int i = 0; i < bigEndian.Length; i++)
-            {
-                littleEndian[i] = bigEndian[bigEndian.Length - 1 - i];
-            }
-            _value = new BigInteger(littleEndian);
+            _value = new BigInteger(ByteTools.Concatinate(ByteTools.Reverse(bigEndian), new byte[1]));
         }
 
         public FlexInt ModPow(FlexInt exponent, FlexInt modulus)
@@ -36,15 +30,7 @@ namespace Microsoft.Cryptography
         /// </summary>
         public byte[] GetBytes()
         {
-            byte[] littleEndian = _value.ToByteArray();
-            int length = littleEndian.Length;
-            while (length > 0 && littleEndian[length - 1] == 0) length--;
-            byte[] bigEndian = new byte[length];
-            for (int i = 0; i < length; i++)
-            {
-                bigEndian[i] = littleEndian[length - 1 - i];
-            }
-            return bigEndian;
+            return ByteTools.Reverse(ByteTools.TrimZerosFromEnd(_value.ToByteArray()));
         }
     }
 }
