@@ -65,12 +65,21 @@ namespace Microsoft.Cryptography.Tests
             RSABase shortKey = Create(implementation, new RSACryptoServiceProvider(512).ExportParameters(true));
             byte[] sha512 = SHA512.Create().ComputeHash(Data);
             Assert.Contains("too short", Assert.Throws<Exception>(() => shortKey.SignHash(sha512, "SHA512")).Message);
+            Assert.True(shortKey.VerifyData(Data, "SHA1", shortKey.SignData(Data, "SHA1")));
 
             Assert.True(rsa.VerifyData(Data, "SHA1", signature));
             Assert.False(rsa.VerifyData(Encoding.UTF8.GetBytes("Hello World!"), "SHA1", signature));
             Assert.False(rsa.VerifyHash(new byte[10], "SHA1", signature));
             signature[signature.Length / 2] ^= 1;
             Assert.False(rsa.VerifyData(Data, "SHA1", signature));
+        }
+
+        [Fact]
+        public void CalculatorDecryptsWhatThePublicKeyEncrypted()
+        {
+            RsaCalculator rc = new RsaCalculator(Key);
+            string cipher = rc.DoCrypt(RsaCalculator.KeyType.RsaPublic, RsaCalculator.RsaDir.Encrypt, "Hello World");
+            Assert.Equal("Hello World", rc.DoCrypt(RsaCalculator.KeyType.RsaPrivate, RsaCalculator.RsaDir.Decrypt, cipher));
         }
     }
 }

@@ -130,6 +130,12 @@ namespace Microsoft.Cryptography
             _bytesOutput = flexMsgEncrypt.GetBytes();
             _bytesOutput = SlideForwardFromZeroByte(_bytesOutput);
 
+            // Drop the padding that the public path puts in front: 02 <random pad> 00 <data>
+            if (dir == RsaDir.Decrypt && _bytesOutput.Length > 0 && _bytesOutput[0] == 2)
+            {
+                int sep = Array.IndexOf(_bytesOutput, (byte)0);
+                _bytesOutput = ByteTools.CopySection(sep + 1, _bytesOutput.Length - sep - 1, _bytesOutput);
+            }
 
 
             // Either decimal OR hexadecimal bytes
@@ -172,8 +178,8 @@ namespace Microsoft.Cryptography
             }
 
 
-            //pad with 0s if smaller than 128
-            if (_bytesInput.Length < 128)
+            //pad the plain text if smaller than 128
+            if (dir == RsaDir.Encrypt && _bytesInput.Length < 128)
             {
                 _bytesInput = RSApadding(128, _bytesInput);
             }
@@ -246,6 +252,7 @@ namespace Microsoft.Cryptography
                 }
                 pad[i++] = bx;
             }
+            rand.Dispose();
             pad[i++] = 0;
             for (int x = 0; x < bar.Length; x++)
             {
