@@ -263,12 +263,14 @@ namespace Microsoft.Cryptography
         
         public static int WriteFile(String fname, byte[] bar)
         {
-            FileStream fs = File.OpenWrite(fname);
-            fs.SetLength(0);
-            BinaryWriter bw = new BinaryWriter(fs);
-            bw.Write(bar);
-            bw.Close();
-            fs.Close();
+            using (FileStream fs = File.OpenWrite(fname))
+            {
+                fs.SetLength(0);
+                BinaryWriter bw = new BinaryWriter(fs);
+                bw.Write(bar);
+                bw.Close();
+                fs.Close();
+            }
             return 0;
         }
 

@@ -109,6 +109,8 @@ namespace Microsoft.Cryptography
             }
 
             _rsaParams = parameters;
+            if (_rsaCSP != null)
+                _rsaCSP.Dispose();
             _rsaCSP = null;
         }
 
@@ -116,6 +118,8 @@ namespace Microsoft.Cryptography
 
         protected override void Dispose(bool disposing)
         {
+            if (disposing && _rsaCSP != null)
+                _rsaCSP.Dispose();
         }
 
 		#endregion

@@ -22,7 +22,9 @@ namespace Microsoft.Cryptography.Samples.WCFService01Host {
       Console.WriteLine("Press any key to quit program...");
       Console.ReadKey();
       // myHost stays null only when the ServiceHost constructor itself threw.
-      if (myHost != null)
+      if (myHost != null && myHost.State == CommunicationState.Faulted)
+        myHost.Abort();
+      else if (myHost != null)
         myHost.Close();
     }
     static void host_Faulted(object sender, System.EventArgs e) {
