@@ -269,7 +269,6 @@ namespace Microsoft.Cryptography
                 BinaryWriter bw = new BinaryWriter(fs);
                 bw.Write(bar);
                 bw.Close();
-                fs.Close();
             }
             return 0;
         }

@@ -22,10 +22,12 @@ namespace Microsoft.Cryptography.Samples.WCFService01Host {
       Console.WriteLine("Press any key to quit program...");
       Console.ReadKey();
       // myHost stays null only when the ServiceHost constructor itself threw.
-      if (myHost != null && myHost.State == CommunicationState.Faulted)
-        myHost.Abort();
-      else if (myHost != null)
-        myHost.Close();
+      if (myHost != null) {
+        if (myHost.State == CommunicationState.Faulted)
+          myHost.Abort();
+        else
+          myHost.Close();
+      }
     }
     static void host_Faulted(object sender, System.EventArgs e) {
       Console.WriteLine("Fehler aufgetreten. Sender: {0}, EventArgs: {1}", sender, e);
