@@ -11,10 +11,10 @@ if ! command -v mono >/dev/null 2>&1; then
     DEBIAN_FRONTEND=noninteractive $SUDO apt-get install -y mono-devel
 fi
 
-# The crypto names of 002 (RSABase and the signature descriptions) go into Mono's machine.config.
+# The crypto names of Microsoft.Cryptography (RSABase and the signature descriptions) go into Mono's machine.config.
 MACHINE_CONFIG=/etc/mono/4.5/machine.config
 if ! grep -q 'name="RSABase"' "$MACHINE_CONFIG"; then
-    $SUDO python3 - "$MACHINE_CONFIG" 002_MicrosoftCryptography/cryptoNameMapping.config <<'PY'
+    $SUDO python3 - "$MACHINE_CONFIG" Microsoft.Cryptography/cryptoNameMapping.config <<'PY'
 import re, sys
 target, ours = sys.argv[1], open(sys.argv[2]).read()
 text = open(target).read()

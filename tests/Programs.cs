@@ -10,19 +10,19 @@ namespace Microsoft.Cryptography.Tests
     static class Programs
     {
         /// <summary>
-        /// The output folder of a numbered part, in the same configuration as the tests.
+        /// The output folder of a project, in the same configuration as the tests.
         /// </summary>
-        public static string OutputFolder(string part)
+        public static string OutputFolder(string project)
         {
             string tests = Path.Combine("tests", "bin");
-            return AppDomain.CurrentDomain.BaseDirectory.Replace(tests, Path.Combine(part, "bin"));
+            return AppDomain.CurrentDomain.BaseDirectory.Replace(tests, Path.Combine(project, "bin"));
         }
 
-        public static Process Start(string part, string fileName, string arguments)
+        public static Process Start(string project, string fileName, string arguments)
         {
             ProcessStartInfo info = new ProcessStartInfo(fileName, arguments)
             {
-                WorkingDirectory = OutputFolder(part),
+                WorkingDirectory = OutputFolder(project),
                 UseShellExecute = false,
                 RedirectStandardInput = true,
                 RedirectStandardOutput = true,

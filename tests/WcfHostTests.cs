@@ -15,7 +15,7 @@ namespace Microsoft.Cryptography.Tests
         public void HostAnswersHelloWorldToClientCertificate()
         {
             // On a terminal, so that Console.ReadKey waits; standard input stays open until the end.
-            using (Process host = Programs.Start("006_MicrosoftCryptographySamplesWCFS", "script",
+            using (Process host = Programs.Start("Microsoft.Cryptography.Samples.WCFService01Host", "script",
                 "-qfec \"mono Microsoft.Cryptography.Samples.WCFService01Host.exe\" /dev/null"))
             {
                 try

@@ -9,7 +9,7 @@ namespace Microsoft.Cryptography.Tests
 {
     public class XmlSignatureTests
     {
-        const string Sample = "004_MicrosoftCryptographySamplesXmlS";
+        const string Sample = "Microsoft.Cryptography.Samples.XmlSignature";
 
         [Fact]
         public void SampleSignsAndVerifiesWithAllSignatureMethods()
