@@ -35,8 +35,7 @@ namespace Microsoft.Cryptography
             
             int i=0;
             for(; i<nin; i++) ghs[i%4] ^= bar[i];
-            uint uuu = (ghs[0] << 24) + (ghs[1] <<16) + (ghs[2]<<8) + (ghs[3]);
-            return uuu;
+            return (ghs[0] << 24) + (ghs[1] <<16) + (ghs[2]<<8) + (ghs[3]);
         }
 		#endregion
 		#region Binary/Hexidecimal Conversion // 
@@ -44,8 +43,7 @@ namespace Microsoft.Cryptography
         // Turn a byte 'b' into a 2-digit lower-case hex sequence
         static String Fmtbyte(byte b)
         {
-            String s = b.ToString("x2");
-            return s;
+            return b.ToString("x2");
         }
 	
 		#endregion
@@ -130,8 +128,7 @@ namespace Microsoft.Cryptography
             int i=endbyte;
             while(i>=0 && bar[i] == 0) i--;
             if(i == endbyte) return(bar);
-            byte [] retbar = CopySection(0,i+1,bar);
-            return retbar;
+            return CopySection(0,i+1,bar);
         }
         
         public static byte [] TrimZerosFromFront(byte [] bar)
@@ -141,8 +138,7 @@ namespace Microsoft.Cryptography
             int i=0;
             while(i<=endbyte && bar[i] == 0) i++;
             if(i == 0) return(bar);
-            byte [] retbar = CopySection(i,bar.Length-i,bar);
-            return retbar;
+            return CopySection(i,bar.Length-i,bar);
         }
 
 
@@ -155,7 +151,7 @@ namespace Microsoft.Cryptography
         
         public static byte[] Zeros(int n)
         {
-            return(Stuff(n,(byte)0));
+            return(Stuff(n,0));
         }
         
         /// <summary>
@@ -225,8 +221,7 @@ namespace Microsoft.Cryptography
             for(int i=0; i<szbar; i++)
             {
                 String bstr = s.Substring(i*2, 2);
-                byte xch = byte.Parse(bstr, System.Globalization.NumberStyles.AllowHexSpecifier);
-                bar[i] = xch;
+                bar[i] = byte.Parse(bstr, System.Globalization.NumberStyles.AllowHexSpecifier);
             }
             return bar;
         }
@@ -255,9 +250,7 @@ namespace Microsoft.Cryptography
 
         static public string CvtToStr(byte[] bar)
         {
-            string uis
-                 = (new System.Text.ASCIIEncoding()).GetString(bar);
-            return uis;
+            return new ASCIIEncoding().GetString(bar);
         }
 
         

@@ -201,9 +201,6 @@ namespace Microsoft.Cryptography
 
             _bytesOutput = flexMsgEncrypt.GetBytes();
 
-            // If UTF8, Unicode is used
-            string strDecR = new UnicodeEncoding().GetString(_bytesOutput);
-
             string strDec;
             if (dir == RsaDir.Encrypt)
             {
@@ -274,14 +271,14 @@ namespace Microsoft.Cryptography
             int cnt = 0;
             for (int i = 0; i < bar.Length; i++)
             {
-                if (bar[i] == (byte)0)
+                if (bar[i] == 0)
                     cnt++;
                 else
                     break;
             }
 
             byte[] result = new byte[bar.Length - cnt];
-            System.Array.Copy(bar, cnt, result, 0, result.Length);
+            Array.Copy(bar, cnt, result, 0, result.Length);
             return (result);
         }
 
