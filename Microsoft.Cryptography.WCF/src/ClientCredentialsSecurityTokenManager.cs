@@ -49,7 +49,7 @@ namespace Microsoft.Cryptography.WCF
             // as the certificate used for signing and for encryption (last token in the binding pipe).
             if (tokenRequirement.TokenType == SecurityTokenTypes.X509Certificate)
             {
-                MessageDirection direction = tokenRequirement.GetProperty<MessageDirection>(System.ServiceModel.Security.Tokens.ServiceModelSecurityTokenRequirement.MessageDirectionProperty);
+                MessageDirection direction = tokenRequirement.GetProperty<MessageDirection>(ServiceModelSecurityTokenRequirement.MessageDirectionProperty);
                 // Outgoing: sign with the client certificate and encrypt to the service's default
                 // certificate.
                 if (direction == MessageDirection.Output)

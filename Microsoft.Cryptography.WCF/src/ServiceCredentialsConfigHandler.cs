@@ -22,7 +22,7 @@ namespace Microsoft.Cryptography.WCF
         {
             get
             {
-                return typeof(Microsoft.Cryptography.WCF.ServiceCredentialsConfigHandler);
+                return typeof(ServiceCredentialsConfigHandler);
             }
         }
 

@@ -53,7 +53,7 @@ namespace Microsoft.Cryptography.WCF
             {
                 // Read only for X509 requirements, where the message direction property is
                 // expected to be present.
-                MessageDirection direction = tokenRequirement.GetProperty<MessageDirection>(System.ServiceModel.Security.Tokens.ServiceModelSecurityTokenRequirement.MessageDirectionProperty);
+                MessageDirection direction = tokenRequirement.GetProperty<MessageDirection>(ServiceModelSecurityTokenRequirement.MessageDirectionProperty);
                 // Outgoing messages only get a pinned provider for signing; other outgoing key
                 // usages fall through to the base.
                 if (direction == MessageDirection.Output)

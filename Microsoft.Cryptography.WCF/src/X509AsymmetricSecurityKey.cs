@@ -53,7 +53,7 @@ namespace Microsoft.Cryptography.WCF
 
             // First we need the SignatureDescription object from the current signature algorithm. Since there is no direct way
             // to create a SignatureDescription we request the type from CryptoConfig and pass it on to CreateFromName()
-            SignatureDescription description = (SignatureDescription)System.Security.Cryptography.CryptoConfig.CreateFromName(algorithm);
+            SignatureDescription description = (SignatureDescription)CryptoConfig.CreateFromName(algorithm);
             // CryptoConfig returns null for an algorithm URI or name it has no mapping for;
             // failing here gives a message naming the algorithm instead of a later null reference.
             if (description == null)
@@ -104,7 +104,7 @@ namespace Microsoft.Cryptography.WCF
 
             // First we need the SignatureDescription object from the current signature algorithm. Since there is no direct way
             // to create a SignatureDescription we request the type from CryptoConfig and pass it on to CreateFromName()        
-            SignatureDescription description = (SignatureDescription)System.Security.Cryptography.CryptoConfig.CreateFromName(algorithm);
+            SignatureDescription description = (SignatureDescription)CryptoConfig.CreateFromName(algorithm);
             // Same null check as for the deformatter: an unknown algorithm yields no description
             // from CryptoConfig.
             if (description == null)

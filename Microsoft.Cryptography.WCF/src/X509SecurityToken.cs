@@ -36,8 +36,8 @@ namespace Microsoft.Cryptography.WCF
             // base tokens but keep their id, so references made for the base type still match.
             if (!matches && keyIdentifierClause is LocalIdKeyIdentifierClause)
             {
-                return ((LocalIdKeyIdentifierClause)keyIdentifierClause).LocalId == this.Id && (((System.IdentityModel.Tokens.LocalIdKeyIdentifierClause)keyIdentifierClause).OwnerType == typeof(X509SecurityToken) 
-                    || ((System.IdentityModel.Tokens.LocalIdKeyIdentifierClause)keyIdentifierClause).OwnerType == typeof(System.IdentityModel.Tokens.X509SecurityToken));
+                return ((LocalIdKeyIdentifierClause)keyIdentifierClause).LocalId == this.Id && (((LocalIdKeyIdentifierClause)keyIdentifierClause).OwnerType == typeof(X509SecurityToken) 
+                    || ((LocalIdKeyIdentifierClause)keyIdentifierClause).OwnerType == typeof(System.IdentityModel.Tokens.X509SecurityToken));
             }
             return matches;
         }
